@@ -9,11 +9,12 @@ namespace WpfRSA {
     public class RSAOperationsTests {
         private static readonly BigInteger p = BigInteger.Pow( 2, 127 ) - 1;
         private static readonly BigInteger q = BigInteger.Pow( 2, 107 ) - 1;
+        private static readonly BigInteger modulus = p * q;
         private static readonly BigInteger totient = ( p - 1 ) * ( q - 1 );
 
         private readonly RSAOperations rsaOp = new RSAOperations( );
-        private readonly KeyClass publicKey = new KeyClass( false ) { Key = 65537, Modulus = p * q };
-        private readonly KeyClass privateKey = new KeyClass( true ) { Modulus = p * q };
+        private readonly KeyClass publicKey = new KeyClass( false ) { Key = 65537, Modulus = modulus };
+        private readonly KeyClass privateKey = new KeyClass( true ) { Modulus = modulus };
 
         public RSAOperationsTests( ) {
             privateKey.Key = rsaOp.ModInverse( 65537, totient );
@@ -27,7 +28,7 @@ namespace WpfRSA {
         [InlineData( 3, 5 )]
         [InlineData( 3, 0 )]
         public void EncryptThenDecryptGivesTheFileBack( int blocks, int extra ) {
-            int block = ( p * q ).ToByteArray( ).Length - 2;
+            int block = modulus.ToByteArray( ).Length - 2;
             byte[] data = new byte[ blocks * block + extra ];
             new Random( 1 ).NextBytes( data );
             string plain = Path.GetTempFileName( ), ecr = Path.GetTempFileName( ), back = Path.GetTempFileName( );
@@ -57,13 +58,13 @@ namespace WpfRSA {
         [Fact]
         public void MillerRabinTestTellsPrimesFromComposites( ) {
             Assert.True( rsaOp.MillerRabinTest( p, 40 ) );
-            Assert.False( rsaOp.MillerRabinTest( p * q, 40 ) );
+            Assert.False( rsaOp.MillerRabinTest( modulus, 40 ) );
             Assert.False( rsaOp.MillerRabinTest( 561, 40 ) );
         }
 
         [Fact]
         public void ModInverseGivesTheInverse( ) {
-            Assert.Equal( BigInteger.One, 65537 * rsaOp.ModInverse( 65537, totient ) % totient );
+            Assert.Equal( BigInteger.One, 65537 * privateKey.Key % totient );
         }
 
         [Fact]
