@@ -36,7 +36,8 @@ namespace WpfRSA {
             get {
                 if( Key == BigInteger.Zero )
                     return 0;
-                return Key.ToByteArray( ).Length * 8;
+                byte[] bytes = Key.ToByteArray( );
+                return ( bytes[ bytes.Length - 1 ] == 0 ? bytes.Length - 1 : bytes.Length ) * 8; //without the sign byte
             }
         }
 

@@ -127,6 +127,9 @@ namespace WpfRSA
 
 		private RSAOperations rsaOp = new RSAOperations();
 
+		// Message of the exception that stopped the last encryption/decryption
+		private string operationError;
+
 		// Flags to determine when found/not
 		private bool simplePrime1Found, simplePrime2Found, doublePrimeFound, strongPrimeFound, finalRound;
 		private bool encKeyFound;
@@ -479,15 +482,16 @@ namespace WpfRSA
 			{
 				rsaOp.FileEncrypt(sender as BackgroundWorker, new FileInfo(ofd.FileName), new FileInfo(sfd.FileName), PublicKey, PrivateKey);
 			}
-			catch
+			catch (Exception x)
 			{
 				args.Cancel = true;
+				operationError = x.Message;
 			}
 		}
 
 		public void Operation_completed(object sender, RunWorkerCompletedEventArgs args)
 		{
-			if (args.Cancelled) MessageBox.Show("Operation cancelled due to probably the file size!", "Error");
+			if (args.Cancelled) MessageBox.Show("Operation cancelled: " + operationError, "Error");
 			sysMode = mode.free;
 		}
 
@@ -497,9 +501,10 @@ namespace WpfRSA
 			{
 				rsaOp.FileDecrypt(sender as BackgroundWorker, new FileInfo(ofd.FileName), new FileInfo(sfd.FileName), PrivateKey);
 			}
-			catch
+			catch (Exception x)
 			{
 				args.Cancel = true;
+				operationError = x.Message;
 			}
 		}
 		#endregion

@@ -71,6 +71,7 @@ namespace WpfRSA {
                         DestStream.Write( dummy, 0, ((Length -= read + 1) == 0 ? sizeLast : moduloSize - 2 ) ); //deliberate side effect
                     } catch(Exception x) {
                         MessageBox.Show(x.ToString());
+                        throw;
                     }
 
                     if( Length != 0 )
@@ -102,7 +103,7 @@ namespace WpfRSA {
             BigInteger group2;
             BigInteger y;
 
-            int Last = (int) size % moduloSizeMinusTwo;
+            int Last = (int) ( size % moduloSizeMinusTwo );
 
             using( FileStream SourceStream = src.OpenRead( ) )
             using( FileStream DestStream = dest.Create( ) ) {

@@ -45,6 +45,24 @@ namespace WpfRSA {
         }
 
         [Fact]
+        public void EncryptStoresTheLastBlockLengthOfAFileOver2GB( ) {
+            long size = ( 1L << 31 ) + 1;
+            string plain = Path.GetTempFileName( ), ecr = Path.GetTempFileName( );
+            try {
+                using( FileStream stream = File.OpenWrite( plain ) )
+                    stream.SetLength( size );
+                BackgroundWorker worker = NewWorker( );
+                worker.CancelAsync( ); // the header is written before the first block
+                rsaOp.FileEncrypt( worker, new FileInfo( plain ), new FileInfo( ecr ), publicKey, privateKey );
+                using( BinaryReader reader = new BinaryReader( File.OpenRead( ecr ) ) )
+                    Assert.Equal( size % ( modulus.ToByteArray( ).Length - 2 ), reader.ReadInt32( ) );
+            } finally {
+                File.Delete( plain );
+                File.Delete( ecr );
+            }
+        }
+
+        [Fact]
         public void EncryptingAnEmptyFileThrows( ) {
             string plain = Path.GetTempFileName( ), ecr = Path.GetTempFileName( );
             try {
