@@ -209,7 +209,7 @@ namespace WpfRSA {
                     continue;
                 }
 
-                bool isComposite = false;
+                bool isProbablePrime = false;
                 for( BigInteger r = 1; r <= k; r++ ) {
                     R = BigInteger.ModPow( R, 2, p );
 
@@ -217,12 +217,12 @@ namespace WpfRSA {
                         return false;
 
                     if( R == p - 1 ) {
-                        isComposite = true;
+                        isProbablePrime = true;
                         break;
                     }
                 }
 
-                if( !isComposite )
+                if( !isProbablePrime )
                     return false;
 
                 factor--;
