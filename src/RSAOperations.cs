@@ -9,7 +9,7 @@ using System.Windows;
 namespace WpfRSA {
     public class RSAOperations {
         public RNGCryptoServiceProvider rng = new RNGCryptoServiceProvider( );
-        private Random r = new Random( );
+        private Random random = new Random( );
 
         public void FileDecrypt( BackgroundWorker worker, FileInfo src, FileInfo dest, KeyClass privateKey ) {
 
@@ -139,8 +139,8 @@ namespace WpfRSA {
 
         public BigInteger GetRandomSmallerThan( BigInteger bound ) {
             byte[] b = bound.ToByteArray( );
-            int Extra = b.Length;
-            byte byteBound = b[ Extra - 1 ];
+            int length = b.Length;
+            byte byteBound = b[ length - 1 ];
 
             int mask = 0; //Mask to constrain the maximum value
 
@@ -150,7 +150,7 @@ namespace WpfRSA {
 
             while( true ) {
                 rng.GetBytes( b );
-                b[ Extra - 1 ] &= (byte)mask; //Constrain the maximum value of the group, otherwise extremely costly while cycle
+                b[ length - 1 ] &= (byte)mask; //Constrain the maximum value of the group, otherwise extremely costly while cycle
                 BigInteger output = new BigInteger( b );
                 if( output < bound )
                     return output;
@@ -191,12 +191,12 @@ namespace WpfRSA {
                 int l = 0;
                 do {
 
-                    while( ( l = r.Next( p.ToByteArray( ).Length + 1 ) ) == 0 )
+                    while( ( l = random.Next( p.ToByteArray( ).Length + 1 ) ) == 0 )
                         ;
 
-                    byte[] rI = new byte[ l ];
-                    rng.GetBytes( rI );
-                    a = new BigInteger( rI );
+                    byte[] randomBytes = new byte[ l ];
+                    rng.GetBytes( randomBytes );
+                    a = new BigInteger( randomBytes );
                 } while( a < 1 || a > p - 1 );
 
 
