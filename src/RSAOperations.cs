@@ -27,7 +27,7 @@ namespace WpfRSA {
 
             group[ moduloSize ] = 0;
 
-            byte[] dummy = new byte[ moduloSize + 1 ];
+            byte[] decryptedBlock = new byte[ moduloSize + 1 ];
 
             byte[] bytesCBC = new byte[ moduloSize ]; //for CBC to not have negative y
 
@@ -60,15 +60,15 @@ namespace WpfRSA {
                     last = B;
                     bs = y.ToByteArray( );
                     try {
-                        Array.Copy( bs, dummy, bs.Length );
+                        Array.Copy( bs, decryptedBlock, bs.Length );
 
                     } catch ( Exception x) {
                         MessageBox.Show(x.ToString());
                     }
-                    for( int i = bs.Length; i < dummy.Length; i++ )
-                        dummy[ i ] = 0;
+                    for( int i = bs.Length; i < decryptedBlock.Length; i++ )
+                        decryptedBlock[ i ] = 0;
                     try {
-                        DestStream.Write( dummy, 0, ((Length -= read + 1) == 0 ? sizeLast : moduloSize - 2 ) ); //deliberate side effect
+                        DestStream.Write( decryptedBlock, 0, ((Length -= read + 1) == 0 ? sizeLast : moduloSize - 2 ) ); //deliberate side effect
                     } catch(Exception x) {
                         MessageBox.Show(x.ToString());
                         throw;
@@ -103,12 +103,12 @@ namespace WpfRSA {
             BigInteger group2;
             BigInteger y;
 
-            int Last = (int) ( size % moduloSizeMinusTwo );
+            int sizeLast = (int) ( size % moduloSizeMinusTwo );
 
             using( FileStream SourceStream = src.OpenRead( ) )
             using( FileStream DestStream = dest.Create( ) ) {
                 BinaryWriter writer = new BinaryWriter( DestStream );
-                writer.Write( Last );
+                writer.Write( sizeLast );
 
                 long byteProcessed = 0;
                 while( !worker.CancellationPending && ( read = SourceStream.Read( group, 0, moduloSizeMinusTwo ) ) != 0 ) {
